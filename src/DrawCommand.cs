@@ -34,5 +34,11 @@ namespace live2d
 			this.vertices = mesh.vertices;
 			this.colors = mesh.colors;
 		}
+
+		public void ReleaseMesh()
+		{
+			MaterialUtil.DestroyMesh(this.combine.mesh);
+			this.combine.mesh = null;
+		}
 	}
 }

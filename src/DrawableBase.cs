@@ -90,6 +90,19 @@ namespace live2d
 		}
 
 		/// <summary>
+		/// The clip ID's text names the mask drawables, separated by commas; no clip ID means no
+		/// clipping.
+		/// </summary>
+		protected static DrawDataID[] ba(DrawDataID clipID)
+		{
+			if (clipID == null)
+			{
+				return null;
+			}
+			return System.Array.ConvertAll(clipID.ToString().Split(','), DrawDataID.getID);
+		}
+
+		/// <summary>
 		/// Each order either lowers the minimum or raises the maximum, never both. That suffices
 		/// because the minimum never exceeds the maximum, as both start at DEFAULT_ORDER.
 		/// </summary>

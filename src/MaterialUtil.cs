@@ -50,6 +50,24 @@ internal partial class MaterialUtil
 	/// Tells whether the caller is inside OnPostRender or OnRenderObject by searching the managed
 	/// stack-trace text, so a change in Unity's stack-trace format would change the result.
 	/// </summary>
+	/// <summary>
+	/// Destroy waits for the end of the frame, which only a playing engine reaches.
+	/// </summary>
+	internal static void DestroyObject(Object obj)
+	{
+		if (Application.isPlaying)
+		{
+			Object.Destroy(obj);
+			return;
+		}
+		Object.DestroyImmediate(obj);
+	}
+
+	internal static void DestroyMesh(Mesh mesh)
+	{
+		DestroyObject(mesh);
+	}
+
 	internal static bool IsCalledFromRenderEvent()
 	{
 		string stackTrace = StackTraceUtility.ExtractStackTrace();

@@ -134,8 +134,12 @@ namespace live2d
 			return _data;
 		}
 
+		/// <summary>
+		/// Gives the mesh its UV layout as its shape until the first interpolation.
+		/// </summary>
 		public void CopyUvToPoints(TextureMeshContext context)
 		{
+			Array.Copy(uvmap, context.interpolatedPoints, context.interpolatedPoints.Length);
 		}
 
 		public override void setupInterpolate(ModelContext mdc, IDrawContext _cdata)
@@ -370,7 +374,14 @@ namespace live2d
 			{
 				this.tmpBaseDataIndex = BASE_INDEX_NOT_INIT;
 			}
-			
+
+			/// <summary>
+			/// The points that draw uses.
+			/// </summary>
+			public float[] GetTransformedPoints()
+			{
+				return (transformedPoints != null) ? transformedPoints : interpolatedPoints;
+			}
 		}
 		internal class UvmapInfo
 		{

@@ -1,0 +1,6 @@
+namespace live2d
+{
+	public class AMotion
+	{
+	}
+}
