@@ -126,6 +126,23 @@ namespace ModelRuntime.Tests
 			return (flags & 1) != 0 ? Int(colorGroup) : this;
 		}
 
+		/// <summary>
+		/// A still quad over the unit square in the destination space, keyed on PARAM_MOVE.
+		/// </summary>
+		internal ModelWriter Plain(string id, string clip = null, int texture = 0, int flags = 0, int colorGroup = 0, int[] orders = null)
+		{
+			return Mesh(id, "DST_BASE", Axis("PARAM_MOVE", -1, 1), new[] { Quad(0, 1), Quad(0, 1) }, orders ?? new[] { 500, 500 }, new float[] { 1, 1 }, clip, texture, flags, colorGroup);
+		}
+
+		/// <summary>
+		/// A model with PARAM_MOVE (-1 to 1) and one part, PARTS, of meshCount meshes that
+		/// meshes writes.
+		/// </summary>
+		internal static byte[] OnePart(int meshCount, System.Func<ModelWriter, ModelWriter> meshes)
+		{
+			return meshes(new ModelWriter().Params(("PARAM_MOVE", -1, 1, 0)).List(1).Part("PARTS", 0).List(meshCount)).End();
+		}
+
 		internal byte[] End(bool eof = true)
 		{
 			if (eof)
