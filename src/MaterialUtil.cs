@@ -47,10 +47,6 @@ internal partial class MaterialUtil
 	}
 
 	/// <summary>
-	/// Tells whether the caller is inside OnPostRender or OnRenderObject by searching the managed
-	/// stack-trace text, so a change in Unity's stack-trace format would change the result.
-	/// </summary>
-	/// <summary>
 	/// Destroy waits for the end of the frame, which only a playing engine reaches.
 	/// </summary>
 	internal static void DestroyObject(Object obj)
@@ -68,6 +64,10 @@ internal partial class MaterialUtil
 		DestroyObject(mesh);
 	}
 
+	/// <summary>
+	/// Tells whether the caller is inside OnPostRender or OnRenderObject by searching the managed
+	/// stack-trace text, so a change in Unity's stack-trace format would change the result.
+	/// </summary>
 	internal static bool IsCalledFromRenderEvent()
 	{
 		string stackTrace = StackTraceUtility.ExtractStackTrace();

@@ -79,6 +79,13 @@ namespace ModelRuntime.Tests
 			mdc.setParamFloat(ParamID.getID("P1"), -1);
 			Assert.Equal(3f, PivotInterpolator.InterpolateFloats(mdc, pivots, outside, LinearKeys(2)), 4);
 			Assert.True(outside[0]);
+
+			// Keys are interpolated again only after one of their parameters changed.
+			Assert.True(pivots.fl(mdc));
+			mdc.update();
+			Assert.False(pivots.fl(mdc));
+			mdc.setParamFloat(ParamID.getID("P1"), 0);
+			Assert.True(pivots.fl(mdc));
 		}
 
 		[Fact]
@@ -145,6 +152,15 @@ namespace ModelRuntime.Tests
 			Assert.Equal(new[] { red, red, green, green, blue, alpha }, masks.Select(mask => (Color)mask.values["_ChannelFlag"]));
 			// Two in a channel take its left and right halves; one alone takes all of it.
 			Assert.Equal(new[] { new Vector4(-1, -1, 0, 1), new Vector4(0, -1, 1, 1), new Vector4(-1, -1, 1, 1) }, new[] { 0, 1, 4 }.Select(i => (Vector4)masks[i].values["_Bounds"]));
+		}
+
+		[Fact]
+		public void GroupsMeshesClippedByTheSameMasks()
+		{
+			// "M1,M2" and "M2,M1" name the same masks, so both meshes share one context.
+			var draws = new Script(ModelWriter.OnePart(4, w => w.Plain("M1").Plain("M2").Plain("C1", "M1,M2").Plain("C2", "M2,M1"))).Frame();
+			Assert.Equal(new[] { 8, 8, 8 }, draws.Select(draw => draw.vertices.Length));
+			Assert.NotNull(draws[0].target);
 		}
 
 		[Fact]
