@@ -23,7 +23,6 @@ namespace UnityEngine
 
 	public enum FilterMode
 	{
-		Point,
 		Bilinear
 	}
 
