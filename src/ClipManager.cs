@@ -156,19 +156,19 @@ namespace live2d
 		}
 
 		/// <summary>
-		/// Releases textures whose last use was two frames ago; for example at frame 10 a texture
-		/// stamped 8 goes back to the pool, while one stamped 9 stays for reuse.
+		/// Releases textures whose last use was two or more frames ago; for example at frame 10 a
+		/// texture stamped 8 or earlier goes back to the pool, while one stamped 9 stays for reuse.
 		/// </summary>
 		public static void ReleaseUnusedMaskTextures()
 		{
 			int frameCount = Time.frameCount;
 			foreach (MaskTexture current in ClipManager.maskTextures)
 			{
-				if (current.frameNo == frameCount - 2)
+				if (current.Texture != null && current.frameNo <= frameCount - 2)
 				{
 					RenderTexture.ReleaseTemporary(current.Texture);
 					// -100 can never equal a recent frame number, so a cleared entry is never
-					// matched again while it stays in the list.
+					// handed out again while it stays in the list.
 					current.frameNo = -100;
 					current.Texture = null;
 					ClipManager.totalTexCount--;
@@ -220,8 +220,7 @@ namespace live2d
 				{
 					this.drawParamClip.SetTexture(j, list[j]);
 				}
-				// Regions are assigned by list order over the first usingCount contexts, so it
-				// relies on the context list order and the used count agreeing.
+				// Regions go in list order to the usingCount contexts in use; the others get none.
 				this.SetupLayoutBounds(usingCount);
 				// Discarding the old contents and clearing to white starts each frame with empty
 				// masks in all four channels.
@@ -372,9 +371,9 @@ namespace live2d
 		}
 
 		/// <summary>
-		/// Spreads contexts over the four channels, with the first remainder channels taking one
-		/// more; for example 6 contexts give 2,2,1,1. Within a channel, 1 fills it, 2 split it into
-		/// halves, up to 4 use a 2×2 grid and up to 9 a 3×3 grid.
+		/// Spreads the contexts in use over the four channels, with the first remainder channels
+		/// taking one more; for example 6 contexts give 2,2,1,1. Within a channel, 1 fills it, 2
+		/// split it into halves, up to 4 use a 2×2 grid and up to 9 a 3×3 grid.
 		/// </summary>
 		private void SetupLayoutBounds(int usingClipCount)
 		{
@@ -388,7 +387,7 @@ namespace live2d
 				{
 					if (layoutCount == 1)
 					{
-						ClipContext clipContext = this.clipContextList[contextIndex++];
+						ClipContext clipContext = this.NextUsingContext(ref contextIndex);
 						clipContext.layoutChannelNo = i;
 						clipContext.layoutBounds.setRect(0f, 0f, 1f, 1f);
 					}
@@ -399,7 +398,7 @@ namespace live2d
 							for (int j = 0; j < layoutCount; j++)
 							{
 								int column = j % 2;
-								ClipContext clipContext2 = this.clipContextList[contextIndex++];
+								ClipContext clipContext2 = this.NextUsingContext(ref contextIndex);
 								clipContext2.layoutChannelNo = i;
 								clipContext2.layoutBounds.setRect((float)column * 0.5f, 0f, 0.5f, 1f);
 							}
@@ -412,7 +411,7 @@ namespace live2d
 								{
 									int column2 = k % 2;
 									int row2 = k / 2;
-									ClipContext clipContext3 = this.clipContextList[contextIndex++];
+									ClipContext clipContext3 = this.NextUsingContext(ref contextIndex);
 									clipContext3.layoutChannelNo = i;
 									clipContext3.layoutBounds.setRect((float)column2 * 0.5f, (float)row2 * 0.5f, 0.5f, 0.5f);
 								}
@@ -425,7 +424,7 @@ namespace live2d
 									{
 										int column3 = l % 3;
 										int row3 = l / 3;
-										ClipContext clipContext4 = this.clipContextList[contextIndex++];
+										ClipContext clipContext4 = this.NextUsingContext(ref contextIndex);
 										clipContext4.layoutChannelNo = i;
 										clipContext4.layoutBounds.setRect((float)column3 / 3f, (float)row3 / 3f, 0.333333343f, 0.333333343f);
 									}
@@ -441,6 +440,18 @@ namespace live2d
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The context in use at index or after it; index moves past it.
+		/// </summary>
+		private ClipContext NextUsingContext(ref int index)
+		{
+			while (!this.clipContextList[index].isUsing)
+			{
+				index++;
+			}
+			return this.clipContextList[index++];
 		}
 
 		/// <summary>

@@ -152,6 +152,14 @@ namespace ModelRuntime.Tests
 			Assert.Equal(new[] { red, red, green, green, blue, alpha }, masks.Select(mask => (Color)mask.values["_ChannelFlag"]));
 			// Two in a channel take its left and right halves; one alone takes all of it.
 			Assert.Equal(new[] { new Vector4(-1, -1, 0, 1), new Vector4(0, -1, 1, 1), new Vector4(-1, -1, 1, 1) }, new[] { 0, 1, 4 }.Select(i => (Vector4)masks[i].values["_Bounds"]));
+
+			// HIDDEN is keyed past PARAM_SHOW's 0, so its context is not in use and VISIBLE's takes
+			// the whole red channel: its unit quad, grown by 5% a side, is scaled by 1/1.1.
+			byte[] hidden = ModelWriter.OnePart(4, w => w.Plain("M1").Plain("M2")
+				.Mesh("HIDDEN", "DST_BASE", ModelWriter.Axis("PARAM_SHOW", 1, 2), new[] { ModelWriter.Quad(0, 1), ModelWriter.Quad(0, 1) }, new[] { 500, 500 }, new float[] { 1, 1 }, "M1")
+				.Plain("VISIBLE", "M2"));
+			DrawRecord visible = new Script(hidden).Frame().Last();
+			Assert.Equal(1 / 1.1f, ((Matrix4x4)visible.values["_ClipMatrix"]).m00, 4);
 		}
 
 		[Fact]
@@ -169,13 +177,16 @@ namespace ModelRuntime.Tests
 			Script first = new Script(ModelWriter.Sample());
 			Script second = new Script(ModelWriter.Sample());
 			RenderTexture texture = first.Frame()[0].target;
-			Assert.NotSame(texture, second.Frame()[0].target);
+			RenderTexture unused = second.Frame()[0].target;
+			Assert.NotSame(texture, unused);
 			Time.NextFrame();
 			Assert.Same(texture, first.Frame()[0].target);
 			Time.NextFrame();
 			Time.NextFrame();
 			Assert.NotSame(texture, second.Frame()[0].target);
 			Assert.DoesNotContain(texture, UnityEngine.Object.live);
+			// Unused for three frames, not just two, it goes back to the pool as well.
+			Assert.DoesNotContain(unused, UnityEngine.Object.live);
 		}
 
 		[Fact]
