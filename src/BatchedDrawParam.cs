@@ -213,7 +213,8 @@ namespace live2d
 			// Commands are keyed by the drawable ID text, so each drawable keeps one mesh across
 			// frames.
 			string str = this.currentDDID.ToString();
-			Color baseColor = new Color(this.baseRed, this.baseGreen, this.baseBlue, this.baseAlpha);
+			DrawParam.TextureInfo textureInfo = this.texturesInfo[textureNo];
+			Color baseColor = new Color(this.baseRed * textureInfo.r, this.baseGreen * textureInfo.g, this.baseBlue * textureInfo.b, this.baseAlpha);
 			DrawCommand command = this.GetOrCreateCommand(str);
 			if (command.combine.mesh == null)
 			{
@@ -223,7 +224,7 @@ namespace live2d
 			{
 				// The cached mesh keeps its triangles and UVs, so only positions and colours
 				// follow the new data; this assumes the vertex count never changes.
-				this.UpdateCommandMesh(command, vertexArray, uvArray, indexArray, opacity, baseColor, this.texturesInfo[textureNo]);
+				this.UpdateCommandMesh(command, vertexArray, uvArray, indexArray, opacity, baseColor, textureInfo);
 			}
 			DrawBatch batch = this.GetOrCreateBatch(textureNo, colorType);
 			batch.commands.Add(command);

@@ -166,7 +166,7 @@ namespace live2d
 			}
 			if (clipIDList != null)
 			{
-				strTmp = (strTmp + (" clip:" + clipIDList.ToString()));
+				strTmp = (strTmp + (" clip:" + string.Join(",", System.Array.ConvertAll(clipIDList, id => id.ToString()))));
 			}
 			return strTmp;
 		}

@@ -8,7 +8,7 @@ namespace live2d
 	/// </summary>
 	class Live2DException : Exception
 	{
-		internal Live2DException(Exception cause, string sourceId, string message)
+		internal Live2DException(Exception cause, string sourceId, string message) : base(message, cause)
 		{
 			SourceId = sourceId;
 			live2d_message = message;

@@ -44,9 +44,9 @@ namespace live2d
 			for (int i = numPolygons * 3 - 1; i >= 0; i--)
 			{
 				int index = indices[i];
-				// Indices must point at real vertices. A value of 65536 or more would also be
-				// truncated by the ushort cast.
-				if (index < 0 || index >= numPts)
+				// Indices must point at real vertices, and fit the ushort cast: a value of 65536 or
+				// more would be truncated by it.
+				if (index < 0 || index >= numPts || index > ushort.MaxValue)
 				{
 					throw new FormatException("Mesh index out of range: " + index);
 				}
@@ -278,7 +278,7 @@ namespace live2d
 			}
 			if (clipIDList != null)
 			{
-				str = (str + (" Clipping:" + clipIDList.ToString()));
+				str = (str + (" Clipping:" + string.Join(",", Array.ConvertAll(clipIDList, id => id.ToString()))));
 			}
 			return str;
 		}
