@@ -7,7 +7,7 @@ namespace live2d
 	/// <summary>
 	/// Reads a model file. The format is this project's own. Every number is 4 bytes, little-endian:
 	/// an int in two's complement, a float in IEEE 754 single precision.
-	/// - A file: its format version (LIVE2D_FORMAT_VERSION_V2_6_INTIAL to
+	/// - A file: its format version (LIVE2D_FORMAT_VERSION_V2_6_INITIAL to
 	///   LIVE2D_FORMAT_VERSION_AVAILABLE), the ParamDefSet object, the object list of PartsData, then
 	///   LIVE2D_FORMAT_EOF_VALUE.
 	/// - An array (readArrayInt, readArrayFloat): its count, then that many numbers.
@@ -36,7 +36,7 @@ namespace live2d
 		{
 			this.data = data;
 			formatVersion = readInt();
-			if (formatVersion < FileFormat.LIVE2D_FORMAT_VERSION_V2_6_INTIAL || formatVersion > FileFormat.LIVE2D_FORMAT_VERSION_AVAILABLE)
+			if (formatVersion < FileFormat.LIVE2D_FORMAT_VERSION_V2_6_INITIAL || formatVersion > FileFormat.LIVE2D_FORMAT_VERSION_AVAILABLE)
 			{
 				throw new FormatException("Unsupported format version: " + formatVersion);
 			}

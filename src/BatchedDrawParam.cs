@@ -38,7 +38,7 @@ namespace live2d
 
 		public virtual void ReleaseResources()
 		{
-			base.releaseDrawParam_testImpl();
+			base.releaseDrawParam();
 			Dictionary<string, DrawCommand>.ValueCollection values = this.commandsCache.Values;
 			using (Dictionary<string, DrawCommand>.ValueCollection.Enumerator enumerator = values.GetEnumerator())
 			{
@@ -105,7 +105,7 @@ namespace live2d
 		/// they are a mask or part of a clipping process, and texture numbers past the list are
 		/// dropped.
 		/// </summary>
-		protected bool IsDrawSkipped(int textureNo, int vertexCount, ushort[] indexArray, float[] vertexArray, float[] uvArray, float opacity, int colorType)
+		protected bool ShouldDraw(int textureNo, int vertexCount, ushort[] indexArray, float[] vertexArray, float[] uvArray, float opacity, int colorType)
 		{
 			if ((double)opacity < 0.01 && this.clipBufPre_clipContextMask == null && this.clippingProcess == 0)
 			{
@@ -204,9 +204,9 @@ namespace live2d
 			return command;
 		}
 
-		public override void drawTexture(int textureNo, int vertexCount_, ushort[] indexArray, float[] vertexArray, float[] uvArray, float opacity, int colorType)
+		public override void drawTexture(int textureNo, int vertexCount, ushort[] indexArray, float[] vertexArray, float[] uvArray, float opacity, int colorType)
 		{
-			if (!this.IsDrawSkipped(textureNo, vertexCount_, indexArray, vertexArray, uvArray, opacity, colorType))
+			if (!this.ShouldDraw(textureNo, vertexCount, indexArray, vertexArray, uvArray, opacity, colorType))
 			{
 				return;
 			}
@@ -236,9 +236,9 @@ namespace live2d
 			Mesh mesh = command.combine.mesh;
 			Color gainColor = command.color;
 			Vector3[] vertices = command.vertices;
-			int i = vertices.Length;
+			int vertexCount = vertices.Length;
 			int j = 0;
-			while (j < i)
+			while (j < vertexCount)
 			{
 				vertices[j].x = vertexArray[j * 2];
 				vertices[j].y = vertexArray[j * 2 + 1];
@@ -274,37 +274,37 @@ namespace live2d
 			Mesh mesh = new Mesh();
 			mesh.MarkDynamic();
 			mesh.Optimize();
-			Vector3[] array = new Vector3[vertexArray.Length / 2];
-			for (int i = 0; i < array.Length; i++)
+			Vector3[] vertices = new Vector3[vertexArray.Length / 2];
+			for (int i = 0; i < vertices.Length; i++)
 			{
-				array[i].x = vertexArray[i * 2];
-				array[i].y = vertexArray[i * 2 + 1];
+				vertices[i].x = vertexArray[i * 2];
+				vertices[i].y = vertexArray[i * 2 + 1];
 			}
-			TransformVertices(array);
-			Vector2[] array2 = new Vector2[vertexArray.Length / 2];
-			for (int j = 0; j < array2.Length; j++)
+			TransformVertices(vertices);
+			Vector2[] uvs = new Vector2[vertexArray.Length / 2];
+			for (int j = 0; j < uvs.Length; j++)
 			{
-				array2[j].x = uvArray[j * 2];
+				uvs[j].x = uvArray[j * 2];
 				// V is flipped because the source UVs have their origin at the top, while Unity
 				// textures have it at the bottom.
-				array2[j].y = 1f - uvArray[j * 2 + 1];
+				uvs[j].y = 1f - uvArray[j * 2 + 1];
 			}
-			int[] array3 = new int[indexArray.Length];
+			int[] triangles = new int[indexArray.Length];
 			for (int k = 0; k < indexArray.Length; k++)
 			{
-				array3[k] = (int)indexArray[k];
+				triangles[k] = (int)indexArray[k];
 			}
 			Color color = new Color(baseColor.r, baseColor.g, baseColor.b, baseColor.a * opacity);
-			Color[] array4 = new Color[vertexArray.Length / 2];
-			for (int i = 0; i < array4.Length; i++)
+			Color[] colors = new Color[vertexArray.Length / 2];
+			for (int i = 0; i < colors.Length; i++)
 			{
-				ref Color vertexColor = ref array4[i];
+				ref Color vertexColor = ref colors[i];
 				vertexColor = color;
 			}
-			mesh.vertices = array;
-			mesh.triangles = array3;
-			mesh.uv = array2;
-			mesh.colors = array4;
+			mesh.vertices = vertices;
+			mesh.triangles = triangles;
+			mesh.uv = uvs;
+			mesh.colors = colors;
 			return mesh;
 		}
 	}

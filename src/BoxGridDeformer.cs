@@ -29,11 +29,11 @@ namespace live2d
 				throw new FormatException("Invalid grid size: " + row + "x" + col);
 			}
 			pivotManager = (PivotManager)br.readObject();
-			List<object> a = br.readObject() as List<object>;
-			pivotPoints = new List<float[]>(a.Count);
-			for (int i = 0; i < a.Count; i++)
+			List<object> xyArray = br.readObject() as List<object>;
+			pivotPoints = new List<float[]>(xyArray.Count);
+			for (int i = 0; i < xyArray.Count; i++)
 			{
-				float[] pt = (float[])a[i];
+				float[] pt = (float[])xyArray[i];
 				// A null pivot entry is let through. Any non-null one must hold at least one x,y
 				// pair per grid point, or the interpolation would read past its end.
 				if (pt != null && pt.Length < coordNum)
@@ -81,20 +81,20 @@ namespace live2d
 		public override void setupInterpolate(ModelContext mdc, IBaseContext _data)
 		{
 			BoxGridContext data = (BoxGridContext)_data;
-			if (!pivotManager.fl(mdc))
+			if (!pivotManager.checkParamUpdated(mdc))
 			{
 				return;
 			}
 			int pointNum = GetPointCount();
 			// This is a shared scratch flag array, so it is reset here before the interpolator
 			// writes the outside-parameter result into it.
-			bool[] tn = ClassManager.TA_setupInterpolate;
-			tn[0] = false;
-			PivotInterpolator.InterpolatePoints(mdc, pivotManager, tn, pointNum, pivotPoints, data.interpolatedPoints, 0, 2);
-			_data.setOutsideParam(tn[0]);
-			interpolateOpacity(mdc, pivotManager, _data, tn);
+			bool[] paramOutside = ClassManager.TA_setupInterpolate;
+			paramOutside[0] = false;
+			PivotInterpolator.InterpolatePoints(mdc, pivotManager, paramOutside, pointNum, pivotPoints, data.interpolatedPoints, 0, 2);
+			_data.setOutsideParam(paramOutside[0]);
+			interpolateOpacity(mdc, pivotManager, _data, paramOutside);
 		}
-		private static bool[] tmp_ba_1 = new bool[1];
+		private static bool[] tmpParamOutside = new bool[1];
 		internal class BoxGridContext : IBaseContext
 		{
 			internal int tmpBaseDataIndex;

@@ -242,20 +242,20 @@ namespace live2d
 					// The mask matrix maps model coordinates into the layout region and then from
 					// 0..1 into -1..1 clip space, because masks are drawn straight into the render
 					// texture.
-					ClipManager.tmpMatrix2.Identity();
-					ClipManager.tmpMatrix2.Translate(-1f, -1f, 0f);
-					ClipManager.tmpMatrix2.Scale(2f, 2f, 1f);
-					ClipManager.tmpMatrix2.Translate(layoutBounds.x, layoutBounds.y, 0f);
-					ClipManager.tmpMatrix2.Scale(scaleX, scaleY, 1f);
-					ClipManager.tmpMatrix2.Translate(-ClipManager.tmpBoundsOnModel.x, -ClipManager.tmpBoundsOnModel.y, 0f);
-					ClipManager.tmpMatrixForMask.CopyFrom(ClipManager.tmpMatrix2);
+					ClipManager.tmpMatrix.Identity();
+					ClipManager.tmpMatrix.Translate(-1f, -1f, 0f);
+					ClipManager.tmpMatrix.Scale(2f, 2f, 1f);
+					ClipManager.tmpMatrix.Translate(layoutBounds.x, layoutBounds.y, 0f);
+					ClipManager.tmpMatrix.Scale(scaleX, scaleY, 1f);
+					ClipManager.tmpMatrix.Translate(-ClipManager.tmpBoundsOnModel.x, -ClipManager.tmpBoundsOnModel.y, 0f);
+					ClipManager.tmpMatrixForMask.CopyFrom(ClipManager.tmpMatrix);
 					// The draw matrix stops at 0..1 texture space, so clipped meshes can sample
 					// the mask at the same place it was drawn.
-					ClipManager.tmpMatrix2.Identity();
-					ClipManager.tmpMatrix2.Translate(layoutBounds.x, layoutBounds.y, 0f);
-					ClipManager.tmpMatrix2.Scale(scaleX, scaleY, 1f);
-					ClipManager.tmpMatrix2.Translate(-ClipManager.tmpBoundsOnModel.x, -ClipManager.tmpBoundsOnModel.y, 0f);
-					ClipManager.tmpMatrixForDraw.CopyFrom(ClipManager.tmpMatrix2);
+					ClipManager.tmpMatrix.Identity();
+					ClipManager.tmpMatrix.Translate(layoutBounds.x, layoutBounds.y, 0f);
+					ClipManager.tmpMatrix.Scale(scaleX, scaleY, 1f);
+					ClipManager.tmpMatrix.Translate(-ClipManager.tmpBoundsOnModel.x, -ClipManager.tmpBoundsOnModel.y, 0f);
+					ClipManager.tmpMatrixForDraw.CopyFrom(ClipManager.tmpMatrix);
 					float[] maskElements = ClipManager.tmpMatrixForMask.GetElements();
 					for (int m = 0; m < 16; m++)
 					{
@@ -398,9 +398,9 @@ namespace live2d
 							for (int j = 0; j < layoutCount; j++)
 							{
 								int column = j % 2;
-								ClipContext clipContext2 = this.NextUsingContext(ref contextIndex);
-								clipContext2.layoutChannelNo = i;
-								clipContext2.layoutBounds.setRect((float)column * 0.5f, 0f, 0.5f, 1f);
+								ClipContext clipContext = this.NextUsingContext(ref contextIndex);
+								clipContext.layoutChannelNo = i;
+								clipContext.layoutBounds.setRect((float)column * 0.5f, 0f, 0.5f, 1f);
 							}
 						}
 						else
@@ -409,11 +409,11 @@ namespace live2d
 							{
 								for (int k = 0; k < layoutCount; k++)
 								{
-									int column2 = k % 2;
-									int row2 = k / 2;
-									ClipContext clipContext3 = this.NextUsingContext(ref contextIndex);
-									clipContext3.layoutChannelNo = i;
-									clipContext3.layoutBounds.setRect((float)column2 * 0.5f, (float)row2 * 0.5f, 0.5f, 0.5f);
+									int column = k % 2;
+									int row = k / 2;
+									ClipContext clipContext = this.NextUsingContext(ref contextIndex);
+									clipContext.layoutChannelNo = i;
+									clipContext.layoutBounds.setRect((float)column * 0.5f, (float)row * 0.5f, 0.5f, 0.5f);
 								}
 							}
 							else
@@ -422,11 +422,11 @@ namespace live2d
 								{
 									for (int l = 0; l < layoutCount; l++)
 									{
-										int column3 = l % 3;
-										int row3 = l / 3;
-										ClipContext clipContext4 = this.NextUsingContext(ref contextIndex);
-										clipContext4.layoutChannelNo = i;
-										clipContext4.layoutBounds.setRect((float)column3 / 3f, (float)row3 / 3f, 0.333333343f, 0.333333343f);
+										int column = l % 3;
+										int row = l / 3;
+										ClipContext clipContext = this.NextUsingContext(ref contextIndex);
+										clipContext.layoutChannelNo = i;
+										clipContext.layoutBounds.setRect((float)column / 3f, (float)row / 3f, 0.333333343f, 0.333333343f);
 									}
 								}
 								else
@@ -464,7 +464,7 @@ namespace live2d
 		}
 
 		private static Matrix44 tmpModelToViewMatrix = new Matrix44();
-		private static Matrix44 tmpMatrix2 = new Matrix44();
+		private static Matrix44 tmpMatrix = new Matrix44();
 		private static Matrix44 tmpMatrixForMask = new Matrix44();
 		private static Matrix44 tmpMatrixForDraw = new Matrix44();
 		private static LDPointF tmpPt = default(LDPointF);

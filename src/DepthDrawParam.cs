@@ -7,13 +7,13 @@ namespace live2d
 	internal class DepthDrawParam : BatchedDrawParam
 	{
 		private const float DELTA_Z = 0.01f;
-		protected MaterialCache shader;
+		protected MaterialCache materialCache;
 		private int layer;
-		private float depthTest;
+		private float depth;
 
 		public DepthDrawParam()
 		{
-			this.shader = MaterialCache.GetInstance();
+			this.materialCache = MaterialCache.GetInstance();
 		}
 
 		private static bool firstError_drawMeshInNotUpdate = true;
@@ -27,10 +27,10 @@ namespace live2d
 		{
 			base.setupDraw();
 			// Depth starts again each pass so values do not grow across frames.
-			this.depthTest = 0f;
+			this.depth = 0f;
 			if (0 < this.anisotropy)
 			{
-				this.shader.SetAnisoLevel(this.anisotropy);
+				this.materialCache.SetAnisoLevel(this.anisotropy);
 			}
 		}
 
@@ -38,11 +38,11 @@ namespace live2d
 		{
 			for (int i = 0; i < vertices.Length; i++)
 			{
-				vertices[i].z = this.depthTest;
+				vertices[i].z = this.depth;
 			}
 			// Each mesh, whether created or updated, moves the depth on by 0.01, so the order of
 			// these calls sets the layering.
-			this.depthTest += 0.01f;
+			this.depth += 0.01f;
 		}
 
 		public override void drawLast()
@@ -58,8 +58,8 @@ namespace live2d
 					if (textures.Count > textureNo)
 					{
 						Texture2D texture = textures[textureNo];
-						this.shader.SetupDrawMaterial(this, batch, texture);
-						this.shader.DrawMesh(batch, unityMatrix, null, this.layer);
+						this.materialCache.SetupDrawMaterial(this, batch, texture);
+						this.materialCache.DrawMesh(batch, unityMatrix, null, this.layer);
 					}
 				}
 				i++;

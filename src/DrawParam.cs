@@ -65,7 +65,7 @@ namespace live2d
 		/// <summary>
 		/// Sets the colour group of the drawables that follow; -1 is none.
 		/// </summary>
-		public void dy(int colorGroupNo)
+		public void setColorGroupNo(int colorGroupNo)
 		{
 			this.colorGroupNo = colorGroupNo;
 		}
@@ -93,7 +93,7 @@ namespace live2d
 			isTextureColorDirty = true;
 		}
 
-		protected void releaseDrawParam_testImpl()
+		protected void releaseDrawParam()
 		{
 			colorConverterList.Clear();
 			texturesInfo.Clear();

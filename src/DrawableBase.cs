@@ -38,7 +38,7 @@ namespace live2d
 			if (br.getFormatVersion() >= 11)
 			{
 				DrawDataID clipID = (br.readObject() as DrawDataID);
-				clipIDList = ba(clipID);
+				clipIDList = SplitClipIDs(clipID);
 			}
 			else
 			{
@@ -93,7 +93,7 @@ namespace live2d
 		/// The clip ID's text names the mask drawables, separated by commas; no clip ID means no
 		/// clipping.
 		/// </summary>
-		protected static DrawDataID[] ba(DrawDataID clipID)
+		protected static DrawDataID[] SplitClipIDs(DrawDataID clipID)
 		{
 			if (clipID == null)
 			{

@@ -1,7 +1,7 @@
 namespace live2d {
 internal class FileFormat
 {
-public const int LIVE2D_FORMAT_VERSION_V2_6_INTIAL     =  6 ;
+public const int LIVE2D_FORMAT_VERSION_V2_6_INITIAL     =  6 ;
 public const int LIVE2D_FORMAT_VERSION_V2_7_OPACITY    =  7 ;
 public const int LIVE2D_FORMAT_VERSION_V2_8_TEX_OPTION = 8 ;
 public const int LIVE2D_FORMAT_VERSION_V2_9_AVATAR_PARTS =  9 ;

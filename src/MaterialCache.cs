@@ -18,7 +18,7 @@ internal class MaterialCache
 
 	private static MaterialCache instance;
 	private ShaderSet _shaderMask;
-	private Material currentMaterial__testImpl;
+	private Material currentMaterial;
 	/// <summary>
 	/// SHADER_NAMES is laid out in groups of four per blend family, in the order plain, Cull,
 	/// Masked, CullMasked, so each SHADER_INDEX_* constant plus a 0..3 variant picks one name.
@@ -274,13 +274,13 @@ internal class MaterialCache
 			material = GetShaderSet(0).material;
 		}
 		MaterialUtil.SetTextureValue(isDrawMeshNow, material, materialPropertyBlock, SHADER_VAR_MAIN_TEXTURE, texture);
-		// SetPass binds the material for DrawMeshNow; queued draws bind currentMaterial__testImpl
+		// SetPass binds the material for DrawMeshNow; queued draws bind currentMaterial
 		// in DrawMesh instead.
 		if (isDrawMeshNow)
 		{
 			material.SetPass(0);
 		}
-		currentMaterial__testImpl = material;
+		currentMaterial = material;
 	}
 
 	public void DrawMesh(DrawBatch batch, Matrix4x4 matrix, Camera camera, int layer)
@@ -303,7 +303,7 @@ internal class MaterialCache
 		}
 		// The property block is shared across calls, so values set for an earlier batch stay in it
 		// unless they are overwritten.
-		Graphics.DrawMesh(mesh, matrix, currentMaterial__testImpl, layer, camera, 0, materialPropertyBlock);
+		Graphics.DrawMesh(mesh, matrix, currentMaterial, layer, camera, 0, materialPropertyBlock);
 	}
 
 	internal class ShaderSet

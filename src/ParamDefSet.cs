@@ -22,8 +22,8 @@ namespace live2d
 			// throws if another type appears.
 			List<object> tmpList = br.readObject() as List<object>;
             paramDefList = new List<ParamDefFloat>(tmpList.Count);
-            for (int i2 = 0; i2 < tmpList.Count; i2++)
-				paramDefList.Add((ParamDefFloat) tmpList[i2]);
+            for (int i = 0; i < tmpList.Count; i++)
+				paramDefList.Add((ParamDefFloat) tmpList[i]);
 		}
 	}
 }

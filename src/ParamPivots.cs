@@ -67,9 +67,9 @@ namespace live2d
 		{
 			return this.tmpPivotIndex;
 		}
-		internal void  SetTmpPivotIndex(int a)
+		internal void  SetTmpPivotIndex(int pivotIndex)
 		{
-			this.tmpPivotIndex = a;
+			this.tmpPivotIndex = pivotIndex;
 		}
 
 		
@@ -77,9 +77,9 @@ namespace live2d
 		{
 			return this.tmpT;
 		}
-		internal void  SetTmpT(float f)
+		internal void  SetTmpT(float t)
 		{
-			this.tmpT = f;
+			this.tmpT = t;
 		}
 	}
 }

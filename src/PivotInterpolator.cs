@@ -10,9 +10,9 @@ namespace live2d
         /// after every lerp step, so they truncate toward zero, while the general case rounds once
         /// by adding 0.5.
         /// </summary>
-        internal static int InterpolateInts(ModelContext mdc, PivotManager pivotMan, bool[] isParamUpdated, int[] values)
+        internal static int InterpolateInts(ModelContext mdc, PivotManager pivotMan, bool[] paramOutside, int[] values)
         {
-            int pivotInfoNum = pivotMan.calcPivotValues(mdc, isParamUpdated);
+            int pivotInfoNum = pivotMan.calcPivotValues(mdc, paramOutside);
             short[] pivotIndices = mdc.getPivotIndices();
             float[] pivotT = mdc.getPivotT();
 
@@ -161,9 +161,9 @@ namespace live2d
         /// Float version of InterpolateInts with no rounding; key order is the same, with axis 0
         /// varying fastest.
         /// </summary>
-        internal static float InterpolateFloats(ModelContext mdc, PivotManager pivotMan, bool[] isParamUpdated, float[] values)
+        internal static float InterpolateFloats(ModelContext mdc, PivotManager pivotMan, bool[] paramOutside, float[] values)
         {
-            int pivotInfoNum = pivotMan.calcPivotValues(mdc, isParamUpdated);
+            int pivotInfoNum = pivotMan.calcPivotValues(mdc, paramOutside);
             short[] pivotIndices = mdc.getPivotIndices();
             float[] pivotT = mdc.getPivotT();
 
@@ -301,9 +301,9 @@ namespace live2d
         /// advancing step floats per pair. Every key array needs at least needPointCount*2 floats,
         /// and dstPoints needs room up to start + (needPointCount-1)*step + 2.
         /// </summary>
-        internal static void InterpolatePoints(ModelContext mdc, PivotManager pivotMan, bool[] isParamUpdated, int needPointCount, List<float[]> plainsPoints, float[] dstPoints, int start, int step)
+        internal static void InterpolatePoints(ModelContext mdc, PivotManager pivotMan, bool[] paramOutside, int needPointCount, List<float[]> plainsPoints, float[] dstPoints, int start, int step)
         {
-            int pivotInfoNum = pivotMan.calcPivotValues(mdc, isParamUpdated);
+            int pivotInfoNum = pivotMan.calcPivotValues(mdc, paramOutside);
             var pivotIndices = mdc.getPivotIndices();
             var pivotT = mdc.getPivotT();
 

@@ -45,7 +45,7 @@ namespace live2d
 		/// True when a parameter of any axis changed since the model's last update, so the keys
 		/// must be interpolated again.
 		/// </summary>
-		internal bool fl(ModelContext mdc)
+		internal bool checkParamUpdated(ModelContext mdc)
 		{
 			for (int i = 0; i < paramPivotTable.Count; i++)
 			{

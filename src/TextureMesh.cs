@@ -145,7 +145,7 @@ namespace live2d
 		public override void setupInterpolate(ModelContext mdc, IDrawContext _cdata)
 		{
 			TextureMeshContext data = (TextureMeshContext)_cdata;
-			if (!pivotManager.fl(mdc))
+			if (!pivotManager.checkParamUpdated(mdc))
 			{
 				return;
 			}
@@ -157,11 +157,11 @@ namespace live2d
 				return;
 			}
 			// This is a static scratch array shared by all meshes. It is reset before each use.
-			bool[] tn = tmp_ba_1;
-			tn[0] = false;
-			PivotInterpolator.InterpolatePoints(mdc, pivotManager, tn, numPts, pivotPoints, data.interpolatedPoints, 0, 2);
+			bool[] paramOutside = tmpParamOutside;
+			paramOutside[0] = false;
+			PivotInterpolator.InterpolatePoints(mdc, pivotManager, paramOutside, numPts, pivotPoints, data.interpolatedPoints, 0, 2);
 		}
-		private static bool[] tmp_ba_1 = new bool[1];
+		private static bool[] tmpParamOutside = new bool[1];
 		
 		public override void setupTransform(ModelContext mdc, IDrawContext _cdata)
 		{
@@ -249,7 +249,7 @@ namespace live2d
 			}
 			dp.setCurrentDDID(drawDataID);
 			dp.setCulling(culling);
-			dp.dy(colorGroupNo);
+			dp.setColorGroupNo(colorGroupNo);
 			// The count passed is an index count, so 3 indices per triangle.
 			dp.drawTexture(textureNumber, 3 * numPolygons, indexArray, points, uv, opacity, colorCompositionType);
 		}

@@ -81,11 +81,11 @@ namespace ModelRuntime.Tests
 			Assert.True(outside[0]);
 
 			// Keys are interpolated again only after one of their parameters changed.
-			Assert.True(pivots.fl(mdc));
+			Assert.True(pivots.checkParamUpdated(mdc));
 			mdc.update();
-			Assert.False(pivots.fl(mdc));
+			Assert.False(pivots.checkParamUpdated(mdc));
 			mdc.setParamFloat(ParamID.getID("P1"), 0);
-			Assert.True(pivots.fl(mdc));
+			Assert.True(pivots.checkParamUpdated(mdc));
 		}
 
 		[Fact]
