@@ -39,21 +39,15 @@ namespace live2d
 		public virtual void ReleaseResources()
 		{
 			base.releaseDrawParam();
-			Dictionary<string, DrawCommand>.ValueCollection values = this.commandsCache.Values;
-			using (Dictionary<string, DrawCommand>.ValueCollection.Enumerator enumerator = values.GetEnumerator())
+			foreach (DrawCommand current in this.commandsCache.Values)
 			{
-				while (enumerator.MoveNext())
-				{
-					DrawCommand current = enumerator.Current;
-					current.ReleaseMesh();
-				}
+				current.ReleaseMesh();
 			}
 			int i = 0;
 			int count = this.batches.Count;
 			while (i < count)
 			{
-				DrawBatch current2 = this.batches[i];
-				current2.DisposeMesh();
+				this.batches[i].DisposeMesh();
 				i++;
 			}
 		}
@@ -107,7 +101,7 @@ namespace live2d
 		/// </summary>
 		protected bool ShouldDraw(int textureNo, int vertexCount, ushort[] indexArray, float[] vertexArray, float[] uvArray, float opacity, int colorType)
 		{
-			if ((double)opacity < 0.01 && this.clipBufPre_clipContextMask == null && this.clippingProcess == 0)
+			if (opacity < 0.01 && this.clipBufPre_clipContextMask == null && this.clippingProcess == 0)
 			{
 				return false;
 			}
@@ -252,17 +246,13 @@ namespace live2d
 			{
 				Color[] vertexColors = command.colors;
 				int colorCount = vertexColors.Length;
-				float textureRed = textureInfo.r;
-				float textureGreen = textureInfo.g;
-				float textureBlue = textureInfo.b;
 				gainColor.a = this.baseAlpha * opacity;
-				gainColor.r = this.baseRed * textureRed;
-				gainColor.g = this.baseGreen * textureGreen;
-				gainColor.b = this.baseBlue * textureBlue;
+				gainColor.r = this.baseRed * textureInfo.r;
+				gainColor.g = this.baseGreen * textureInfo.g;
+				gainColor.b = this.baseBlue * textureInfo.b;
 				for (int k = 0; k < colorCount; k++)
 				{
-					ref Color vertexColor = ref vertexColors[k];
-					vertexColor = gainColor;
+					vertexColors[k] = gainColor;
 				}
 				mesh.colors = vertexColors;
 				this.isTextureColorDirty = false;
@@ -292,14 +282,13 @@ namespace live2d
 			int[] triangles = new int[indexArray.Length];
 			for (int k = 0; k < indexArray.Length; k++)
 			{
-				triangles[k] = (int)indexArray[k];
+				triangles[k] = indexArray[k];
 			}
 			Color color = new Color(baseColor.r, baseColor.g, baseColor.b, baseColor.a * opacity);
 			Color[] colors = new Color[vertexArray.Length / 2];
 			for (int i = 0; i < colors.Length; i++)
 			{
-				ref Color vertexColor = ref colors[i];
-				vertexColor = color;
+				colors[i] = color;
 			}
 			mesh.vertices = vertices;
 			mesh.triangles = triangles;

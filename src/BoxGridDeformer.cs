@@ -55,15 +55,7 @@ namespace live2d
 			BoxGridContext _data = new BoxGridContext(this);            
 			// Grid point count, so a 1x1 grid has 4 corner points and needs 8 floats.
 			int ptNum = (col + 1) * (row + 1);
-			if (_data.interpolatedPoints != null)
-			{
-				_data.interpolatedPoints = null;
-			}
 			_data.interpolatedPoints = new float[ptNum * 2];
-			if (_data.transformedPoints != null)
-			{
-				_data.transformedPoints = null;
-			}
 			// The transformed buffer exists only when a parent deformer is targeted, and
 			// transformPoints chooses its source array based on this.
 			if (needTransform())
@@ -481,8 +473,8 @@ namespace live2d
 					else
 					{
 						// Far-away points use only the affine extrapolation of the corners.
-						dstPoints[i + 0] = a00x + x * a01x + (float)y * a10x;
-						dstPoints[i + 1] = a00y + x * a01y + (float)y * a10y;
+						dstPoints[i + 0] = a00x + x * a01x + y * a10x;
+						dstPoints[i + 1] = a00y + x * a01y + y * a10y;
 					}
 				}
             }

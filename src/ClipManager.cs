@@ -215,8 +215,7 @@ namespace live2d
 				this.drawParamClip.setupDraw();
 				this.drawParamClip.setMatrix(matrix);
 				List<Texture2D> list = drawParam.GetTextures();
-				int j;
-				for (j = 0; j < list.Count; j++)
+				for (int j = 0; j < list.Count; j++)
 				{
 					this.drawParamClip.SetTexture(j, list[j]);
 				}
@@ -400,7 +399,7 @@ namespace live2d
 								int column = j % 2;
 								ClipContext clipContext = this.NextUsingContext(ref contextIndex);
 								clipContext.layoutChannelNo = i;
-								clipContext.layoutBounds.setRect((float)column * 0.5f, 0f, 0.5f, 1f);
+								clipContext.layoutBounds.setRect(column * 0.5f, 0f, 0.5f, 1f);
 							}
 						}
 						else
@@ -413,7 +412,7 @@ namespace live2d
 									int row = k / 2;
 									ClipContext clipContext = this.NextUsingContext(ref contextIndex);
 									clipContext.layoutChannelNo = i;
-									clipContext.layoutBounds.setRect((float)column * 0.5f, (float)row * 0.5f, 0.5f, 0.5f);
+									clipContext.layoutBounds.setRect(column * 0.5f, row * 0.5f, 0.5f, 0.5f);
 								}
 							}
 							else
@@ -426,7 +425,7 @@ namespace live2d
 										int row = l / 3;
 										ClipContext clipContext = this.NextUsingContext(ref contextIndex);
 										clipContext.layoutChannelNo = i;
-										clipContext.layoutBounds.setRect((float)column / 3f, (float)row / 3f, 0.333333343f, 0.333333343f);
+										clipContext.layoutBounds.setRect(column / 3f, row / 3f, 0.333333343f, 0.333333343f);
 									}
 								}
 								else

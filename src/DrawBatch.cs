@@ -56,8 +56,7 @@ namespace live2d
 			}
 			for (int i = 0; i < count; i++)
 			{
-				ref CombineInstance instance = ref this.combinesCache[i];
-				instance = this.commands[i].combine;
+				this.combinesCache[i] = this.commands[i].combine;
 			}
 			return this.combinesCache;
 		}

@@ -37,7 +37,7 @@ namespace live2d
 			// clipping.
 			if (br.getFormatVersion() >= 11)
 			{
-				DrawDataID clipID = (br.readObject() as DrawDataID);
+				DrawDataID clipID = br.readObject() as DrawDataID;
 				clipIDList = SplitClipIDs(clipID);
 			}
 			else
@@ -134,7 +134,7 @@ namespace live2d
 		{
 			// A target equal to the destination base ID means the drawable is already in final
 			// space and needs no parent transform.
-			return targetBaseDataID != null && !(targetBaseDataID == BaseDataID.DST_BASE_ID());
+			return targetBaseDataID != null && targetBaseDataID != BaseDataID.DST_BASE_ID();
 		}
 
 		public static int GetTotalMinOrder()
@@ -162,11 +162,11 @@ namespace live2d
 			string strTmp = string.Format("Drawable id:{0}", drawDataID.ToString());
 			if (targetBaseDataID != null)
 			{
-				strTmp = (strTmp + (" parentDeformer:" + targetBaseDataID.ToString()));
+				strTmp += " parentDeformer:" + targetBaseDataID.ToString();
 			}
 			if (clipIDList != null)
 			{
-				strTmp = (strTmp + (" clip:" + string.Join(",", System.Array.ConvertAll(clipIDList, id => id.ToString()))));
+				strTmp += " clip:" + string.Join(",", System.Array.ConvertAll(clipIDList, id => id.ToString()));
 			}
 			return strTmp;
 		}

@@ -35,7 +35,7 @@ internal class NumberParser
 		bool hasDecimal = false;
 		double value = 0d;
 
-		char c = (char)(buffer[pos] & 0xFF);
+		char c = (char)buffer[pos];
 		if (c == '-')
 		{
 			negative = true;
@@ -44,7 +44,7 @@ internal class NumberParser
 
 		while (pos < length)
 		{
-			c = (char)(buffer[pos] & 0xFF);
+			c = (char)buffer[pos];
 			if (c >= '0' && c <= '9')
 			{
 				value = value * 10d + (c - '0');
@@ -66,7 +66,7 @@ internal class NumberParser
 			double scale = 0.1;
 			while (pos < length)
 			{
-				c = (char)(buffer[pos] & 0xFF);
+				c = (char)buffer[pos];
 				if (c < '0' || c > '9')
 				{
 					break;

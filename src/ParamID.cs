@@ -30,7 +30,7 @@ namespace live2d
 			
 			if (id_hashmap.ContainsKey(tmp_idstr))
 			{
-				id = (ParamID) id_hashmap[tmp_idstr];
+				id = id_hashmap[tmp_idstr];
 			}
 			else
 			{

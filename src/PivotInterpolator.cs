@@ -23,13 +23,13 @@ namespace live2d
             if ( pivotInfoNum <= 0 )
             {
                 // No moving axis means exactly one key applies.
-                return values[(int)pivotIndices[0]] ;
+                return values[pivotIndices[0]] ;
             }
             else if ( pivotInfoNum == 1 )
             {
                 // 0 <= PosParam < 1
-                int v0 = values[(int)pivotIndices[0]] ;
-                int v1 = values[(int)pivotIndices[1]] ;
+                int v0 = values[pivotIndices[0]] ;
+                int v1 = values[pivotIndices[1]] ;
                 float t0 = pivotT[0] ;
                 // Example: v0 = 10, v1 = 20, t0 = 0.25 gives 12.5, which is truncated to 12.
                 return (int)(v0 + (v1 - v0) * t0) ;
@@ -37,10 +37,10 @@ namespace live2d
             else if ( pivotInfoNum == 2 )
             {
                 // Quadratic Interpolation [xx,xy][yx,yy]
-                int xx = values[(int)pivotIndices[0]] ;
-                int xy = values[(int)pivotIndices[1]] ;
-                int yx = values[(int)pivotIndices[2]] ;
-                int yy = values[(int)pivotIndices[3]] ;
+                int xx = values[pivotIndices[0]] ;
+                int xy = values[pivotIndices[1]] ;
+                int yx = values[pivotIndices[2]] ;
+                int yy = values[pivotIndices[3]] ;
 
                 float xt = pivotT[0] ;
                 float yt = pivotT[1] ;
@@ -54,14 +54,14 @@ namespace live2d
             {
                 // Hexahedron interpolation [xxx,xyx][yxx,yyx], [xxy,xyy][yxy,yyy]
 
-                int xxx = values[(int)pivotIndices[0]] ;
-                int xyx = values[(int)pivotIndices[1]] ;
-                int yxx = values[(int)pivotIndices[2]] ;
-                int yyx = values[(int)pivotIndices[3]] ;
-                int xxy = values[(int)pivotIndices[4]] ;
-                int xyy = values[(int)pivotIndices[5]] ;
-                int yxy = values[(int)pivotIndices[6]] ;
-                int yyy = values[(int)pivotIndices[7]] ;
+                int xxx = values[pivotIndices[0]] ;
+                int xyx = values[pivotIndices[1]] ;
+                int yxx = values[pivotIndices[2]] ;
+                int yyx = values[pivotIndices[3]] ;
+                int xxy = values[pivotIndices[4]] ;
+                int xyy = values[pivotIndices[5]] ;
+                int yxy = values[pivotIndices[6]] ;
+                int yyy = values[pivotIndices[7]] ;
 
                 float xt = pivotT[0] ;
                 float yt = pivotT[1] ;
@@ -79,22 +79,22 @@ namespace live2d
             else if ( pivotInfoNum == 4 )
             {
                 // 16 Point Interpolation
-                int xxxx = values[(int)pivotIndices[0]] ;
-                int xyxx = values[(int)pivotIndices[1]] ;
-                int yxxx = values[(int)pivotIndices[2]] ;
-                int yyxx = values[(int)pivotIndices[3]] ;
-                int xxxy = values[(int)pivotIndices[4]] ;
-                int xyxy = values[(int)pivotIndices[5]] ;
-                int yxxy = values[(int)pivotIndices[6]] ;
-                int yyxy = values[(int)pivotIndices[7]] ;
-                int xxyx = values[(int)pivotIndices[8]] ;
-                int xyyx = values[(int)pivotIndices[9]] ;
-                int yxyx = values[(int)pivotIndices[10]] ;
-                int yyyx = values[(int)pivotIndices[11]] ;
-                int xxyy = values[(int)pivotIndices[12]] ;
-                int xyyy = values[(int)pivotIndices[13]] ;
-                int yxyy = values[(int)pivotIndices[14]] ;
-                int yyyy = values[(int)pivotIndices[15]] ;
+                int xxxx = values[pivotIndices[0]] ;
+                int xyxx = values[pivotIndices[1]] ;
+                int yxxx = values[pivotIndices[2]] ;
+                int yyxx = values[pivotIndices[3]] ;
+                int xxxy = values[pivotIndices[4]] ;
+                int xyxy = values[pivotIndices[5]] ;
+                int yxxy = values[pivotIndices[6]] ;
+                int yyxy = values[pivotIndices[7]] ;
+                int xxyx = values[pivotIndices[8]] ;
+                int xyyx = values[pivotIndices[9]] ;
+                int yxyx = values[pivotIndices[10]] ;
+                int yyyx = values[pivotIndices[11]] ;
+                int xxyy = values[pivotIndices[12]] ;
+                int xyyy = values[pivotIndices[13]] ;
+                int yxyy = values[pivotIndices[14]] ;
+                int yyyy = values[pivotIndices[15]] ;
 
                 float xt = pivotT[0] ;
                 float yt = pivotT[1] ;
@@ -140,7 +140,7 @@ namespace live2d
                 float[] paramFloats = new float[pivotHeadInfoShiftVal] ;
                 for ( int j = 0 ; j < pivotHeadInfoShiftVal ; j++ )
                 {
-                    paramFloats[j] = values[(int)pivotIndices[j]] ;
+                    paramFloats[j] = values[pivotIndices[j]] ;
                 }
 
                 float result = 0 ;
@@ -171,22 +171,22 @@ namespace live2d
 
             if ( pivotInfoNum <= 0 )
             {
-                return values[(int)pivotIndices[0]] ;
+                return values[pivotIndices[0]] ;
             }
             else if ( pivotInfoNum == 1 )
             {
                 // 0 <= PosParam < 1
-                float val0 = values[(int)pivotIndices[0]] ;
-                float val1 = values[(int)pivotIndices[1]] ;
+                float val0 = values[pivotIndices[0]] ;
+                float val1 = values[pivotIndices[1]] ;
                 float pivotT0 = pivotT[0] ;
                 return val0 + (val1 - val0) * pivotT0 ;
             }
             else if ( pivotInfoNum == 2 )
             {
-                float val0 = values[(int)pivotIndices[0]] ;
-                float val1 = values[(int)pivotIndices[1]] ;
-                float val2 = values[(int)pivotIndices[2]] ;
-                float val3 = values[(int)pivotIndices[3]] ;
+                float val0 = values[pivotIndices[0]] ;
+                float val1 = values[pivotIndices[1]] ;
+                float val2 = values[pivotIndices[2]] ;
+                float val3 = values[pivotIndices[3]] ;
 
                 float pivotT0 = pivotT[0] ;
                 float pivotT1 = pivotT[1] ;
@@ -198,14 +198,14 @@ namespace live2d
             else if ( pivotInfoNum == 3 )
             {
                 // Hexahedron interpolation [xxx,xyx][yxx,yyx], [xxy,xyy][yxy,yyy]
-            float val0 = values[(int)pivotIndices[0]] ;
-            float val1 = values[(int)pivotIndices[1]] ;
-            float val2 = values[(int)pivotIndices[2]] ;
-            float val3 = values[(int)pivotIndices[3]] ;
-            float val4 = values[(int)pivotIndices[4]] ;
-            float val5 = values[(int)pivotIndices[5]] ;
-            float val6 = values[(int)pivotIndices[6]] ;
-            float val7 = values[(int)pivotIndices[7]] ;
+            float val0 = values[pivotIndices[0]] ;
+            float val1 = values[pivotIndices[1]] ;
+            float val2 = values[pivotIndices[2]] ;
+            float val3 = values[pivotIndices[3]] ;
+            float val4 = values[pivotIndices[4]] ;
+            float val5 = values[pivotIndices[5]] ;
+            float val6 = values[pivotIndices[6]] ;
+            float val7 = values[pivotIndices[7]] ;
                 
             float pivotT0 = pivotT[0] ; float pivotT1 = pivotT[1] ; float pivotT2 = pivotT[2] ;
                 
@@ -222,22 +222,22 @@ namespace live2d
             {
                 // 16 Point Interpolation
 
-                float val00 = values[(int)pivotIndices[0]] ;
-                float val10 = values[(int)pivotIndices[1]] ;
-                float val20 = values[(int)pivotIndices[2]] ;
-                float val30 = values[(int)pivotIndices[3]] ;
-                float val01 = values[(int)pivotIndices[4]] ;
-                float val11 = values[(int)pivotIndices[5]] ;
-                float val21 = values[(int)pivotIndices[6]] ;
-                float val31 = values[(int)pivotIndices[7]] ;
-                float val02 = values[(int)pivotIndices[8]] ;
-                float val12 = values[(int)pivotIndices[9]] ;
-                float val22 = values[(int)pivotIndices[10]] ;
-                float val32 = values[(int)pivotIndices[11]] ;
-                float val03 = values[(int)pivotIndices[12]] ;
-                float val13 = values[(int)pivotIndices[13]] ;
-                float val23 = values[(int)pivotIndices[14]] ;
-                float val33 = values[(int)pivotIndices[15]] ;
+                float val00 = values[pivotIndices[0]] ;
+                float val10 = values[pivotIndices[1]] ;
+                float val20 = values[pivotIndices[2]] ;
+                float val30 = values[pivotIndices[3]] ;
+                float val01 = values[pivotIndices[4]] ;
+                float val11 = values[pivotIndices[5]] ;
+                float val21 = values[pivotIndices[6]] ;
+                float val31 = values[pivotIndices[7]] ;
+                float val02 = values[pivotIndices[8]] ;
+                float val12 = values[pivotIndices[9]] ;
+                float val22 = values[pivotIndices[10]] ;
+                float val32 = values[pivotIndices[11]] ;
+                float val03 = values[pivotIndices[12]] ;
+                float val13 = values[pivotIndices[13]] ;
+                float val23 = values[pivotIndices[14]] ;
+                float val33 = values[pivotIndices[15]] ;
 
                 float pivotT0 = pivotT[0] ;
                 float pivotT1 = pivotT[1] ;
@@ -284,7 +284,7 @@ namespace live2d
                 float[] paramFloats = new float[pivotHeadInfoShiftVal] ;
                 for ( int j = 0 ; j < pivotHeadInfoShiftVal ; j++ )
                 {
-                    paramFloats[j] = values[(int)pivotIndices[j]] ;
+                    paramFloats[j] = values[pivotIndices[j]] ;
                 }
 
                 float result = 0 ;

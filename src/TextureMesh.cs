@@ -85,7 +85,7 @@ namespace live2d
 					{
 						// Bits 1 to 4 hold the composition type. For example, a flag of 0x4 gives
 						// (0x4 & 0x1e) >> 1 = 2, which is multiply.
-						colorCompositionType = ((optionFlag) & MASK_COLOR_COMPOSITION) >> 1;
+						colorCompositionType = (optionFlag & MASK_COLOR_COMPOSITION) >> 1;
 					}
 					else
 					{
@@ -110,15 +110,7 @@ namespace live2d
 			TextureMeshContext _data = new TextureMeshContext(this);
 			int ptNum = numPts * 2;
 			bool isTransformArray = needTransform();
-			if (_data.interpolatedPoints != null)
-			{
-				_data.interpolatedPoints = null;
-			}
 			_data.interpolatedPoints = new float[ptNum];
-			if (_data.transformedPoints != null)
-			{
-				_data.transformedPoints = null;
-			}
 			if (isTransformArray)
 			{
 				_data.transformedPoints = new float[ptNum];
@@ -167,13 +159,8 @@ namespace live2d
 		{
 			try
 			{
-				bool isAvailable = false;
-				if (_cdata.paramOutside[0])
-				{
-					isAvailable = true;
-				}
 				TextureMeshContext data = (TextureMeshContext)_cdata;
-				if (!isAvailable)
+				if (!_cdata.paramOutside[0])
 				{
 					base.setupTransform(mdc);
 					if (needTransform())
@@ -241,8 +228,8 @@ namespace live2d
 			}
 			// The final alpha is own × parts × parent deformer opacity.
 			float opacity = getOpacity(mdc, data) * cdata.partsOpacity * cdata.baseOpacity;
-			float[] points = ((data.transformedPoints != null) ? data.transformedPoints : data.interpolatedPoints);
-			float[] uv = ((data.transformedUvmap != null) ? data.transformedUvmap : uvmap);
+			float[] points = (data.transformedPoints != null) ? data.transformedPoints : data.interpolatedPoints;
+			float[] uv = (data.transformedUvmap != null) ? data.transformedUvmap : uvmap;
 			if (DrawParam.CLIP_METHOD == DrawParam.ClippingMethod.BufferPre)
 			{
 				((BatchedDrawParam)dp).SetClipContextDraw(cdata.clipBufPre_clipContext);
@@ -261,24 +248,24 @@ namespace live2d
 			{
 				if (colorCompositionType == COLOR_COMPOSITION_MULTIPLY)
 				{
-					str += (" Color:Multiply");
+					str += " Color:Multiply";
 				}
 				else if (colorCompositionType == COLOR_COMPOSITION_SCREEN)
 				{
-					str += (" Color:Screen");
+					str += " Color:Screen";
 				}
 			}
 			if (optionData != null && optionData.ContainsKey("MASK_CULLING"))
 			{
-				str = (str + " Culling:" + optionData["MASK_CULLING"]);
+				str += " Culling:" + optionData["MASK_CULLING"];
 			}
 			if (colorGroupNo != -1)
 			{
-				str += (string.Format("Color group: {0}", colorGroupNo));
+				str += string.Format("Color group: {0}", colorGroupNo);
 			}
 			if (clipIDList != null)
 			{
-				str = (str + (" Clipping:" + string.Join(",", Array.ConvertAll(clipIDList, id => id.ToString()))));
+				str += " Clipping:" + string.Join(",", Array.ConvertAll(clipIDList, id => id.ToString()));
 			}
 			return str;
 		}
@@ -311,9 +298,9 @@ namespace live2d
 					dp.clippingProcess = 0;
 					return;
 				}
-				IDrawData drawData2 = mdc.getDrawData(drawDataIndex);
+				IDrawData drawData = mdc.getDrawData(drawDataIndex);
 				IDrawContext drawContext = mdc.getDrawContext(drawDataIndex);
-				drawData2.draw(dp, mdc, drawContext);
+				drawData.draw(dp, mdc, drawContext);
 			}
 			dp.clippingProcess = 2;
 			draw(dp, mdc, _cdata);
