@@ -93,9 +93,9 @@ namespace live2d
 			internal BoxGridContext(BoxGridDeformer owner):
 				base(owner)
 			{
-				// -2 means the parent index has not been looked up yet. It is cached on the first
-				// setupTransform call.
-				this.tmpBaseDataIndex = -2;
+				// BASE_INDEX_NOT_INIT means the parent index has not been looked up yet. It is cached
+				// on the first setupTransform call.
+				this.tmpBaseDataIndex = DrawableBase.BASE_INDEX_NOT_INIT;
 			}
 			internal float[] interpolatedPoints;
 			internal float[] transformedPoints;
@@ -113,7 +113,7 @@ namespace live2d
 				return;
 			}
 			BaseDataID tbid = getTargetBaseDataID();
-			if (data.tmpBaseDataIndex == -2)
+			if (data.tmpBaseDataIndex == DrawableBase.BASE_INDEX_NOT_INIT)
 			{
 				data.tmpBaseDataIndex = mdc.getBaseDataIndex(tbid);
 			}

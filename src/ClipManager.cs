@@ -149,7 +149,7 @@ namespace live2d
 				// ARGB32 giving the four channels used for packing.
 				renderTexture = RenderTexture.GetTemporary(clippingMaskBufferSize, clippingMaskBufferSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default);
 				ClipManager.maskTextures.Add(new MaskTexture(frameCount, renderTexture));
-				renderTexture.filterMode = FilterMode.Bilinear;
+				renderTexture.filterMode = RENDER_TEXTURE_FILTER_MODE;
 				ClipManager.totalTexCount++;
 			}
 			return renderTexture;
@@ -167,9 +167,9 @@ namespace live2d
 				if (current.Texture != null && current.frameNo <= frameCount - 2)
 				{
 					RenderTexture.ReleaseTemporary(current.Texture);
-					// -100 can never equal a recent frame number, so a cleared entry is never
-					// handed out again while it stays in the list.
-					current.frameNo = -100;
+					// NOT_USED_FRAME can never equal a recent frame number, so a cleared entry is
+					// never handed out again while it stays in the list.
+					current.frameNo = NOT_USED_FRAME;
 					current.Texture = null;
 					ClipManager.totalTexCount--;
 				}
@@ -183,7 +183,7 @@ namespace live2d
 				if (current.Texture != null)
 				{
 					RenderTexture.ReleaseTemporary(current.Texture);
-					current.frameNo = -100;
+					current.frameNo = NOT_USED_FRAME;
 					current.Texture = null;
 					ClipManager.totalTexCount--;
 				}
@@ -292,10 +292,10 @@ namespace live2d
 		/// </summary>
 		private static void CalcClippedDrawTotalBounds(ModelContext modelContext, ClipContext clipContext)
 		{
-			float minX = 3.40282347E+38f;
-			float minY = 3.40282347E+38f;
-			float maxX = -3.40282347E+38f;
-			float maxY = -3.40282347E+38f;
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float maxX = -float.MaxValue;
+			float maxY = -float.MaxValue;
 			int count = clipContext.clippedDrawContextList.Count;
 			for (int i = 0; i < count; i++)
 			{
@@ -306,10 +306,10 @@ namespace live2d
 				{
 					float[] points = drawContext.GetTransformedPoints();
 					int pointCount = points.Length;
-					float localMinX = 3.40282347E+38f;
-					float localMinY = 3.40282347E+38f;
-					float localMaxX = -3.40282347E+38f;
-					float localMaxY = -3.40282347E+38f;
+					float localMinX = float.MaxValue;
+					float localMinY = float.MaxValue;
+					float localMaxX = -float.MaxValue;
+					float localMaxY = -float.MaxValue;
 					// Points are interleaved as x,y pairs.
 					for (int j = 0; j < pointCount; j += 2)
 					{
@@ -334,7 +334,7 @@ namespace live2d
 					}
 					// An unchanged minimum means the mesh had no points, so it adds nothing to the
 					// union.
-					if (localMinX != 3.40282347E+38f)
+					if (localMinX != float.MaxValue)
 					{
 						if (localMinX < minX)
 						{
@@ -355,7 +355,7 @@ namespace live2d
 					}
 				}
 			}
-			if (minX == 3.40282347E+38f)
+			if (minX == float.MaxValue)
 			{
 				clipContext.allClippedDrawRect.setRect(0f, 0f, 0f, 0f);
 				clipContext.isUsing = false;
@@ -376,10 +376,10 @@ namespace live2d
 		/// </summary>
 		private void SetupLayoutBounds(int usingClipCount)
 		{
-			int countPerChannel = usingClipCount / 4;
-			int remainder = usingClipCount % 4;
+			int countPerChannel = usingClipCount / CHANNEL_COUNT;
+			int remainder = usingClipCount % CHANNEL_COUNT;
 			int contextIndex = 0;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < CHANNEL_COUNT; i++)
 			{
 				int layoutCount = countPerChannel + ((i < remainder) ? 1 : 0);
 				if (layoutCount != 0)
@@ -487,7 +487,7 @@ namespace live2d
 		internal class MaskTexture
 		{
 			internal RenderTexture Texture;
-			internal int frameNo = -100;
+			internal int frameNo = NOT_USED_FRAME;
 
 			internal MaskTexture(int frameNo, RenderTexture texture)
 			{

@@ -42,7 +42,7 @@ namespace live2d
 			}
 			// Each mesh, whether created or updated, moves the depth on by 0.01, so the order of
 			// these calls sets the layering.
-			this.depth += 0.01f;
+			this.depth += DELTA_Z;
 		}
 
 		public override void drawLast()

@@ -35,7 +35,7 @@ namespace live2d
 			pivotOpacity = br.readArrayFloat();
 			// The clip ID is stored only from format version 11 onward. Older data has no
 			// clipping.
-			if (br.getFormatVersion() >= 11)
+			if (br.getFormatVersion() >= FileFormat.LIVE2D_FORMAT_VERSION_V2_11_SDK2_1)
 			{
 				DrawDataID clipID = br.readObject() as DrawDataID;
 				clipIDList = SplitClipIDs(clipID);

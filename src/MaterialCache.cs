@@ -242,10 +242,10 @@ internal class MaterialCache
 			{
 				switch (batch.colorType)
 				{
-				case 1:
+				case TextureMesh.COLOR_COMPOSITION_SCREEN:
 					material = GetShaderSet(SHADER_INDEX_ADD + variant).material;
 					break;
-				case 2:
+				case TextureMesh.COLOR_COMPOSITION_MULTIPLY:
 					material = GetShaderSet(SHADER_INDEX_MULT + variant).material;
 					break;
 				default:
@@ -268,10 +268,10 @@ internal class MaterialCache
 			}
 		}
 
-		// Fallback to the plain Normal shader, index 0.
+		// Fallback to the plain Normal shader.
 		if (material == null)
 		{
-			material = GetShaderSet(0).material;
+			material = GetShaderSet(SHADER_INDEX_NORMAL).material;
 		}
 		MaterialUtil.SetTextureValue(isDrawMeshNow, material, materialPropertyBlock, SHADER_VAR_MAIN_TEXTURE, texture);
 		// SetPass binds the material for DrawMeshNow; queued draws bind currentMaterial

@@ -65,7 +65,7 @@ namespace live2d
 			}
 			uvmap = (float[])br.readObject();
 			// Option flags exist only from format version 8 onward.
-			if (br.getFormatVersion() >= 8)
+			if (br.getFormatVersion() >= FileFormat.LIVE2D_FORMAT_VERSION_V2_8_TEX_OPTION)
 			{
 				optionFlag = br.readInt();
 				if (optionFlag != 0)
