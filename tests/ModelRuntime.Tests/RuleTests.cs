@@ -8,7 +8,7 @@ using Xunit;
 namespace ModelRuntime.Tests
 {
 	/// <summary>
-	/// The rules and error paths the jobs rest on.
+	/// The rules and error paths that loading, posing and drawing rest on.
 	/// </summary>
 	public class RuleTests : ModelTests
 	{

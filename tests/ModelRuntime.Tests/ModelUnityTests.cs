@@ -9,9 +9,9 @@ using Xunit;
 namespace ModelRuntime.Tests
 {
 	/// <summary>
-	/// One test a job, through ModelUnity and the stand-in's record.
+	/// Loads, poses and draws models through ModelUnity, and reads the stand-in's record.
 	/// </summary>
-	public class JobTests : ModelTests
+	public class ModelUnityTests : ModelTests
 	{
 		[Fact]
 		public void LoadsTheSampleAndRefusesBadFiles()
