@@ -432,7 +432,7 @@ namespace live2d
 								{
 									// More than 9 per channel, that is more than 36 contexts in
 									// all, gets an error and no region.
-									UtDebug.error("not supported mask count : " + layoutCount, new object[0]);
+									UtDebug.error("not supported mask count : " + layoutCount);
 								}
 							}
 						}

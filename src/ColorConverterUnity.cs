@@ -6,7 +6,7 @@ namespace live2d
     {
         protected Texture2D convertTexture;
 
-        protected bool needUpdateMatrixCache = false;
+        protected bool isMatrixCached = false;
         protected Matrix4x4 matrixCache = new Matrix4x4();
 
         public ColorConverterUnity()
@@ -21,7 +21,7 @@ namespace live2d
         public Matrix4x4 getConvertMatrix()
         {
             // Once the flag is set, the cached matrix is returned without rereading data.
-            if (needUpdateMatrixCache)
+            if (isMatrixCached)
             {
                 return matrixCache;
             }
@@ -34,7 +34,7 @@ namespace live2d
                 matrixCache[i] = matrixSrc[i];
             }
 
-            needUpdateMatrixCache = true;
+            isMatrixCached = true;
 
             return matrixCache;
         }

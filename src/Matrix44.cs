@@ -35,7 +35,7 @@ internal class Matrix44
 	/// 
 	/// <para>m_[16]行列を返す場合に使用する
 	/// </para>
-	/// <para>Returns how to use when you are returning the m_ [16] matrix
+	/// <para>Returns the m_[16] matrix itself, not a copy
 	/// </para>
 	/// </summary>
 	public float[]GetElements()
