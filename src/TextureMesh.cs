@@ -228,7 +228,7 @@ namespace live2d
 			}
 			// The final alpha is own × parts × parent deformer opacity.
 			float opacity = getOpacity(mdc, data) * cdata.partsOpacity * cdata.baseOpacity;
-			float[] points = (data.transformedPoints != null) ? data.transformedPoints : data.interpolatedPoints;
+			float[] points = data.GetTransformedPoints();
 			float[] uv = (data.transformedUvmap != null) ? data.transformedUvmap : uvmap;
 			if (DrawParam.CLIP_METHOD == DrawParam.ClippingMethod.BufferPre)
 			{
